@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using Common.Entities;
 using Common.Objetos;
@@ -316,6 +317,92 @@ namespace Common.Querys
             sb.Append("select CIDPRODUCTO as idProducto, CCODIGOPRODUCTO as codigoInterno,CNOMBREPRODUCTO as descripcion ");
             sb.Append(string.Format("from {0} ", Tablas.COMERCIAL_PRODUCTOS));
             sb.Append("where CIDPRODUCTO in (" + productos + ") ");
+
+            return sb;
+        }
+
+        public StringBuilder registrarDocumentoContpaqi()
+        {
+            var sb = new StringBuilder();
+
+            sb.Append(string.Format("insert into {0}(elemento,idElemento,serie,folio,codigoConcepto,idSucursal,idEmpresaContpaq,rutaDocumentos,idDatosFiscales, ", Tablas.CONTPAQI_DOCUMENTO));
+            sb.Append("formaPago,metodoPago,regimenFiscal,usoCfdi,razonSocialGenerica,observaciones,monto,timbrado,documentosGenerados,fechaCreacion) ");
+            sb.Append("select @elemento,@idElemento,@serie,ifnull(max(folio),0)+1,@codigoConcepto,@idSucursal,@idEmpresaContpaq,@rutaDocumentos,@idDatosFiscales, ");
+            sb.Append("@formaPago,@metodoPago,@regimenFiscal,@usoCfdi,@razonSocialGenerica,@observaciones,@monto,0,0,now() ");
+            sb.Append(string.Format("from {0} where serie=@serie ", Tablas.CONTPAQI_DOCUMENTO));
+
+            return sb;
+        }
+
+        /***
+         * Cada campo se asigna desde el parametro de su mismo nombre
+         */
+        public StringBuilder actualizarDocumentoContpaqi(params string[] campos)
+        {
+            var sb = new StringBuilder();
+
+            sb.Append(string.Format("update {0} set ", Tablas.CONTPAQI_DOCUMENTO));
+            sb.Append(string.Join(", ", campos.Select(campo => campo + "=@" + campo)));
+            sb.Append(", fechaModificacion=now() ");
+            sb.Append("where idDocumentoContpaqi=@idDocumentoContpaqi ");
+
+            return sb;
+        }
+
+        public StringBuilder guardarSeccionFactura()
+        {
+            var sb = new StringBuilder();
+
+            sb.Append(string.Format("insert into {0}(elemento,idElemento,numeroSeccion,serie,folio,monto,timbrado,fechaCreacion) values ", Tablas.CFDI_SECCION_FACTURA));
+            sb.Append("(@elemento,@idElemento,@numeroSeccion,@serie,@folio,@monto,@timbrado,now()); ");
+            sb.Append("select last_insert_id() ");
+
+            return sb;
+        }
+
+        public StringBuilder guardarProductoSeccionFactura()
+        {
+            var sb = new StringBuilder();
+
+            sb.Append(string.Format("insert into {0}(idSeccionFactura,idProducto,cantidad,precio,total,numeroSeccion,idElemento) values ", Tablas.CFDI_PRODUCTO_SECCION_FACTURA));
+            sb.Append("(@idSeccionFactura,@idProducto,@cantidad,@precio,@cantidad*@precio,@numeroSeccion,@idElemento)");
+
+            return sb;
+        }
+
+        /***
+         * Codigos de la empresa de contpaqi, uno por parametro @codigo0, @codigo1, ...
+         */
+        public StringBuilder obtenerProductosExistentesComercial(int cuantos)
+        {
+            var sb = new StringBuilder();
+
+            sb.Append(string.Format("select CCODIGOPRODUCTO from {0} ", Tablas.COMERCIAL_PRODUCTOS));
+            sb.Append("where CCODIGOPRODUCTO in (" + string.Join(",", Enumerable.Range(0, cuantos).Select(x => "@codigo" + x)) + ") ");
+
+            return sb;
+        }
+
+        public StringBuilder validacionTotalesComercial()
+        {
+            var sb = new StringBuilder();
+
+            sb.Append("select count(B.CIDMOVIMIENTO) as cuantosProductos ");
+            sb.Append(string.Format("from {0} A ", Tablas.COMERCIAL_DOCUMENTOS));
+            sb.Append(string.Format("inner join {0} B on (A.CIDDOCUMENTO=B.CIDDOCUMENTO) ", Tablas.COMERCIAL_MOVIMIENTOS));
+            sb.Append("where A.CSERIEDOCUMENTO=@serie ");
+            sb.Append("and A.CFOLIO=@folio ");
+
+            return sb;
+        }
+
+        public StringBuilder validarTimbradoDocumentoComercial()
+        {
+            var sb = new StringBuilder();
+
+            sb.Append(string.Format("select CESTADO, CIMPRESO, CIDDOCUMENTO from {0} ", Tablas.COMERCIAL_DOCUMENTOS));
+            sb.Append("where CSERIEDOCUMENTO=@serie ");
+            sb.Append("and CFOLIO=@folio ");
 
             return sb;
         }
