@@ -676,7 +676,7 @@ namespace Domain.Service
             }
 
             string mensaje = guardarDomicilioFiscalCliente(cliente, vieneDeEditar);
-            if (mensaje.Trim().Length == 0)
+            if (mensaje.Trim().Length > 0)
             {
                 return mensaje;
             }
@@ -1498,6 +1498,10 @@ namespace Domain.Service
             StringBuilder ruta = new StringBuilder(255);
             int numReg = 0;
             SdkResultado = ComercialSdk.fPosPrimerEmpresa(ref numReg, nomCom, ruta);
+            if (SdkResultado == 0)
+            {
+                catalogoSistemas.Add(new CatalogoEmpresasContpaq { idEmpresa = numReg, empresa = nomCom.ToString(), ruta = ruta.ToString() });
+            }
             do
             {
                 SdkResultado = ComercialSdk.fPosSiguienteEmpresa(ref numReg, nomCom, ruta);
@@ -2443,7 +2447,7 @@ namespace Domain.Service
             }
             cambiarTextoEstatus("Guardar domicilio del cliente", Color.MediumSeaGreen);
             string mensaje = guardarDomicilioDatosFiscales(datosFiscales, vieneDeEditar);
-            if (mensaje.Trim().Length == 0)
+            if (mensaje.Trim().Length > 0)
             {
                 return mensaje;
             }
