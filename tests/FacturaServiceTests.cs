@@ -213,6 +213,18 @@ public class FacturaServiceTests
     }
 
     [Fact]
+    public void CancelarDocumento()
+    {
+        productosEnLaEmpresa();
+        servicio.GenerarDocumento(remision());
+        var respuesta = servicio.CancelarDocumento(new Documento { folio = 1 });
+        Assert.Equal((1, "Documento cancelado correctamente"), (respuesta.Exito, respuesta.Mensage));
+        Assert.Equal(1, Bd.valor("select CCANCELADO from comercialdocumentos where CSERIEDOCUMENTO='A' and CFOLIO=1"));
+        respuesta = servicio.CancelarDocumento(new Documento { folio = 9 });
+        Assert.Equal((0, "0001-X - Error al buscar el documento a cancelar [A-9] - El registro no existe"), (respuesta.Exito, respuesta.Mensage));
+    }
+
+    [Fact]
     public void FacturarControlFactura()
     {
         // B2 is only in the store's catalogue: it is registered in the company first.

@@ -1623,12 +1623,60 @@ namespace Domain.Service
             return cFDIComprobanteModelo.guardarSeccionFactura(seccionFactura);
         }
 
+        /// <summary>
+        /// Cancels the SDK document of the configured concept and serie with the documento's folio,
+        /// in the same open–work–close cycle and message suffixes as GuardarProducto.
+        /// </summary>
         public Respuesta CancelarDocumento(Documento documento)
         {
+            inicializar();
+            Respuesta respuesta = new Respuesta();
+            try
+            {
+                string mensajeRespuesta = iniciarProceso();
+                if (mensajeRespuesta.Trim().Length > 0)
+                {
+                    terminarProceso();
+                    respuesta.Mensage = mensajeRespuesta + " 0001-A";
+                    return respuesta;
+                }
 
-            SdkResultado = ComercialSdk.fCancelaDocumento();
+                double cFolio = (Convert.ToDouble(documento.folio));
+                SdkResultado = ComercialSdk.fBuscarDocumento(configuracion.codigoConcepto, configuracion.serie, cFolio.ToString());
+                if (SdkResultado != 0)
+                {
+                    respuesta.Mensage = $"0001-X - Error al buscar el documento a cancelar [{configuracion.serie}-{documento.folio}] - " + errorSDK(SdkResultado);
+                    terminarProceso();
+                    return respuesta;
+                }
+                SdkResultado = ComercialSdk.fCancelaDocumento();
+                if (SdkResultado != 0)
+                {
+                    respuesta.Mensage = "0002-X - Error al cancelar el documento - " + errorSDK(SdkResultado);
+                    terminarProceso();
+                    return respuesta;
+                }
 
-            return new Respuesta();
+                mensajeRespuesta = terminarProceso();
+                if (mensajeRespuesta.Trim().Length > 0)
+                {
+                    respuesta.Mensage = mensajeRespuesta + " 0001-C";
+                    return respuesta;
+                }
+                respuesta.Exito = 1;
+                respuesta.Mensage = "Documento cancelado correctamente";
+            }
+            catch (Exception ex)
+            {
+                respuesta.Mensage = respuesta.Mensage + " " + ex.Message + " - " + ex.InnerException + "\n Ruta SDK: " + configuracion.SdkRutaEjecutables + "\n Error " + ex.StackTrace;
+            }
+            finally
+            {
+                desbloqueaDocumento();
+                SetCurrentDirectory(LibPath);
+            }
+
+            return respuesta;
         }
 
         public void modificarControl(bool habilitar)
