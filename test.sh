@@ -1,29 +1,8 @@
 #!/usr/bin/env bash
-# Installs Mono and MariaDB where missing, starts MariaDB, loads the store's database with the
-# stand-ins' tables, then builds the solution and runs the tests.
+# Prepares MariaDB with the store's database (database/preparar.sh), builds the solution and runs
+# the tests under Mono.
 set -euo pipefail
 cd "$(dirname "$0")"
-if ! command -v mono >/dev/null || ! command -v mysqld_safe >/dev/null; then
-  apt-get update
-  DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete mariadb-server
-fi
-if ! mysqladmin ping >/dev/null 2>&1; then
-  mkdir -p /run/mysqld && chown mysql:mysql /run/mysqld
-  (mysqld_safe >/tmp/mysqld.log 2>&1 &)
-  for i in $(seq 60); do mysqladmin ping >/dev/null 2>&1 && break; sleep 1; done
-fi
-mysql -uroot <<'SQL'
-DROP DATABASE IF EXISTS ferreteria;
-CREATE DATABASE ferreteria;
-CREATE USER IF NOT EXISTS 'ferreteria'@'localhost' IDENTIFIED BY 'ferreteria';
-CREATE USER IF NOT EXISTS 'ferreteria'@'127.0.0.1' IDENTIFIED BY 'ferreteria';
-GRANT ALL ON ferreteria.* TO 'ferreteria'@'localhost';
-GRANT ALL ON ferreteria.* TO 'ferreteria'@'127.0.0.1';
-SQL
-for archivo in database/schema.sql stubs/mariadb/any_value.sql stubs/ContpaqiSdkComercial/comercial.sql; do
-  mysql -uroot ferreteria < "$archivo"
-done
-# The fixed share that the invoice files are copied to, as Mono with MONO_IOMAP=all resolves it.
-mkdir -p /servidor.example/premium/cfdiPV
+bash database/preparar.sh
 dotnet build Backend.sln
 MONO_IOMAP=all mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/bin/Debug/net48/Tests.dll
