@@ -71,7 +71,7 @@ public class ConsultasTests
         Assert.Equal(1, Convert.ToInt32(catalogo.Rows[2]["esPaquete"]));
 
         Assert.Equal(new object[] { "B2" }, columna(Bd.consultar(producto.inventarioNegativo().ToString(), new { idSucursal = 5L }), "codigoInterno"));
-        Assert.Equal(3.0, Bd.valor(producto.existenciaProductoVenta().ToString().Replace("idProducto,", ""), new { idProducto = 1L, idSucursal = 5L }));
+        Assert.Equal(3.0, Bd.consultar(producto.existenciaProductoVenta().ToString(), new { idProducto = 1L, idSucursal = 5L }).Rows[0]["existencia"]);
         Assert.Empty(Bd.consultar(producto.existenciaProductoVenta().ToString(), new { idProducto = 1L, idSucursal = 7L }).Rows);
     }
 

@@ -8,7 +8,6 @@ namespace Common.Entities
 {
     public class Producto
     {
-        public long idProducto { get; set; }
         public string codigoInterno { get; set; }
         public string descripcion { get; set; }
         public string codigoFiscal { get; set; }
