@@ -102,6 +102,7 @@ public class ConsultasTests
         Assert.Equal(new object[] { 5.0, 1.0 }, columna(Bd.consultar(producto.entregasPendientes2(7).ToString(), new { idProducto = 7L }), "cantidad"));
         Assert.Contains("(7,100,1,5,1,@idSucursal)", columna(Bd.consultar(producto.entregasPendientes2().ToString()), "insertar"));
         Assert.Equal(new object[] { "T-200", "R-102", "R-100" }, columna(Bd.consultar(producto.entregasPendientes3(7).ToString(), new { idProducto = 7L }), "consecutivo"));
+        Assert.Contains("(7,R-100,1,5,1,@idSucursal)", columna(Bd.consultar(producto.entregasPendientes3().ToString()), "insertar"));
     }
 
     [Fact]

@@ -11,7 +11,7 @@ namespace Common.Querys
         {
             var sb = new StringBuilder();
 
-            sb.Append("select \tA.idPagoLiquidacion, concat(C.nombre,' ', C.apellidoPaterno, ' ', C.apellidoMaterno) as descripcionProveedor, ");
+            sb.Append("select \tA.idPagoLiquidacion, case C.tipoPersona when 'F' then concat(C.nombre,' ', C.apellidoPaterno, ' ', C.apellidoMaterno) else C.nombre end as descripcionProveedor, ");
             sb.Append("A.factura, A.importe, A.condicionesPago, A.fechaFactura, A.fechaRevision, A.fechaVencimiento, ");
             sb.Append("A.observaciones, A.estatus, A.estatusFactura, A.fechaPago, ");
             sb.Append("(case when A.estatusFactura = 0 then DATEDIFF(now(),DATE_ADD(A.fechaFactura,INTERVAL A.condicionesPago DAY)) else 0 end ) dias ");
@@ -49,7 +49,7 @@ namespace Common.Querys
             sb.Append("A.observaciones,A.estatus,A.origen,A.fechaPago,A.idSucursal,A.estatusFactura," );
             sb.Append("A.usuarioCreacion,A.fechaCreacion,A.fechaModificacion, ");
             sb.Append("A.usuarioModificacion, ");
-            sb.Append("concat(C.nombre,' ', C.apellidoPaterno, ' ', C.apellidoMaterno) as descripcionProveedor ");
+            sb.Append("case C.tipoPersona when 'F' then concat(C.nombre,' ', C.apellidoPaterno, ' ', C.apellidoMaterno) else C.nombre end as descripcionProveedor ");
             sb.Append(string.Format("from \t{0} A ", Tablas.PAGO_LIQUIDACION));
             sb.Append(string.Format("inner\tjoin {0} B on (A.idProveedor=B.idProveedor) ", Tablas.PROVEEDOR));
             sb.Append(string.Format("inner\tjoin {0} C on (B.idPersona=C.idPersona) ", Tablas.PERSONA));

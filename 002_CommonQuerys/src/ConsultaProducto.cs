@@ -383,7 +383,7 @@ namespace Common.Querys
             }
             else
             {
-                sqlOutPut.Append("select concat('(',C.idProducto,',',A.consecutivo,',',B.numeroViaje,',',(cast(sum(C.cantidad) as char)),',',ANY_VALUE(B.estatus),',@idSucursal)') as insertar ");
+                sqlOutPut.Append("select concat('(',idProducto,',',consecutivo,',',numeroViaje,',',(cast(cantidad as char)),',',estatus,',@idSucursal)') as insertar ");
             }
             sqlOutPut.Append("from ( ");
             // Each half of the union groups by document, trip and product, so cantidad is already

@@ -78,7 +78,7 @@ namespace Common.Querys
             StringBuilder sqlOutPut = new StringBuilder();
             sqlOutPut = new StringBuilder();
             sqlOutPut.Append("select\tA.idProducto, B.codigoInterno, B.descripcion, A.idProveedor, ");
-            sqlOutPut.Append("concat(D.nombre,' ',D.apellidoPaterno,' ',D.apellidoMaterno) as proveedor, E.existencia ");
+            sqlOutPut.Append("case D.tipoPersona when 'F' then concat(D.nombre,' ',D.apellidoPaterno,' ',D.apellidoMaterno) else D.nombre end as proveedor, E.existencia ");
             sqlOutPut.Append("from \t( ");
             sqlOutPut.Append("select\tidProducto,idProveedor ");
             sqlOutPut.Append(string.Format("from \t{0} ", Objetos.Tablas.PRODUCTO));
