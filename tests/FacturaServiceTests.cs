@@ -127,6 +127,11 @@ public class FacturaServiceTests
         Assert.Equal((0, "0001 - GP - Error al dar de alta el producto La unidad no existe en la empresa"), (respuesta.Exito, respuesta.Mensage));
         producto.codigoInterno = "A1";
         Assert.StartsWith("0005 - GP - Error al obtner la informacion de la unidad del producto", servicio.GuardarProducto(producto).Mensage);
+
+        // An exception in the work step still closes the company.
+        producto.unidad = null;
+        Assert.Contains("Object reference", servicio.GuardarProducto(producto).Mensage);
+        Assert.Equal("", servicio.buscarProducto("A1"));
     }
 
     [Fact]
@@ -192,6 +197,18 @@ public class FacturaServiceTests
         Assert.Equal("1|2|2", Bd.valor("select concat(count(distinct D.CIDDOCUMENTO),'|',count(*),'|',max(CESTADO)) from comercialdocumentos D inner join comercialmovimientos M on (D.CIDDOCUMENTO=M.CIDDOCUMENTO)"));
         respuesta = servicio.GenerarDocumento(remision(13));
         Assert.Equal((2, "El elemento ya se encuentra timbrado, no es posible continuar."), (respuesta.Exito, respuesta.Mensage));
+
+        // No configuration loaded and the returns check failing: the database's error is reported.
+        servicio.sistema = "OTRO";
+        Bd.consultar("rename table devolucion to devolucion_fuera");
+        try
+        {
+            Assert.Contains("devolucion' doesn't exist", servicio.GenerarDocumento(remision(14)).Mensage);
+        }
+        finally
+        {
+            Bd.consultar("rename table devolucion_fuera to devolucion");
+        }
     }
 
     [Fact]
@@ -254,6 +271,12 @@ public class FacturaServiceTests
         Assert.Equal(1, servicio.facturarControlFactura(control).Exito);
         Assert.True(File.Exists(archivo("A8.xml")));
         Assert.Equal(2L, Bd.valor("select count(*) from comercialdocumentos"));
+
+        // With omitirMensajes, a failed section does not mark the next ones as failed.
+        control = new ControlFactura { proceso = ProcesoControlFactura.GENERAR_OTIMBRAR, omitirMensajes = true, secciones = new List<SeccionFactura> { seccion(9, "A1", 1, 10), seccion(10, "A1", 1, 10) } };
+        control.secciones[0].documento.monto = 99;
+        Assert.Equal(0, servicio.facturarControlFactura(control).Exito);
+        Assert.Equal(new[] { false, true }, control.secciones.Select(x => x.exito));
     }
 
     [Fact]

@@ -233,7 +233,7 @@ namespace Domain.Service
         {
 
             string cBusqueda = codigo;
-            StringBuilder sValor = new StringBuilder();
+            StringBuilder sValor = new StringBuilder(255);
 
             SdkResultado = ComercialSdk.fBuscaProducto(cBusqueda);
             if (SdkResultado != 0) return "";
@@ -332,13 +332,14 @@ namespace Domain.Service
             {
                 // Also catches exceptions from helpers, such as Int32.Parse of a unit ID. It
                 // appends the message, inner exception, SDK path and stack trace to any message
-                // already set.
+                // already set, then closes what is still open.
                 respuesta.Mensage = respuesta.Mensage + " " + ex.Message + " - " + ex.InnerException + "\n Ruta SDK: " + configuracion.SdkRutaEjecutables + "\n Error " + ex.StackTrace;
+                terminarProceso();
             }
             finally
             {
                 // finally only unlocks and restores the directory. Closing is left to the explicit
-                // terminarProceso calls inside the try.
+                // terminarProceso calls inside the try and the catch.
                 desbloqueaDocumento();
                 SetCurrentDirectory(LibPath);
             }
@@ -355,7 +356,7 @@ namespace Domain.Service
         {
             string cCodigoProducto = producto.codigoInterno;
             string cNombreProducto = producto.descripcion;
-            StringBuilder cValor = new StringBuilder();
+            StringBuilder cValor = new StringBuilder(255);
             Int32 iIdUnidad = 0;
             SdkResultado = ComercialSdk.fBuscaUnidad(producto.unidad.unidad);
             if (SdkResultado != 0)
@@ -596,6 +597,7 @@ namespace Domain.Service
             catch (Exception ex)
             {
                 respuesta.Mensage = respuesta.Mensage + " " + ex.Message + " - " + ex.InnerException + "\n Ruta SDK: " + configuracion.SdkRutaEjecutables + "\n Error " + ex.StackTrace;
+                terminarProceso();
             }
             finally
             {
@@ -718,7 +720,7 @@ namespace Domain.Service
 
             if (!vieneDeEditar || !direccionEncontrada)
             {
-                tDatosDireccion.cCodCteProv = cliente.datosFiscales.rfc;
+                tDatosDireccion.cCodCteProv = cliente.datosFiscales.idDatosFiscales.ToString();
                 tDatosDireccion.cTipoCatalogo = (int)TIPO_CATALOGO.CLIENTES_PROVEEDORES;
                 tDatosDireccion.cTipoDireccion = (int)TIPO_DIRECCION.DIRECCION_INICIALIZDA;
                 tDatosDireccion.cPais = cliente.datosFiscales.pais.descripcion;
@@ -981,7 +983,7 @@ namespace Domain.Service
             }
             catch (Exception ex)
             {
-                respuesta.Mensage = respuesta.Mensage + " " + ex.Message + " - " + ex.InnerException + "\n Ruta SDK: " + configuracion.SdkRutaEjecutables + "\n Error " + ex.StackTrace;
+                respuesta.Mensage = respuesta.Mensage + " " + ex.Message + " - " + ex.InnerException + "\n Ruta SDK: " + configuracion?.SdkRutaEjecutables + "\n Error " + ex.StackTrace;
             }
             finally
             {
@@ -1057,8 +1059,8 @@ namespace Domain.Service
             string cCodigoCliente = documento.datosFiscales.idDatosFiscales.ToString();
             tDocumento tDatosDocumento = new tDocumento();
             tMovimiento tDatosMovimiento = new tMovimiento();
-            StringBuilder sValor = new StringBuilder();
-            StringBuilder sValorMonto = new StringBuilder();
+            StringBuilder sValor = new StringBuilder(255);
+            StringBuilder sValorMonto = new StringBuilder(255);
             Int32 iIdDocumento = 0;
             Int32 iIdMovimiento = 0;
             string cSerie = configuracion.serie;
@@ -1372,6 +1374,7 @@ namespace Domain.Service
             catch (Exception ex)
             {
                 respuesta.Mensage = respuesta.Mensage + " " + ex.Message + " - " + ex.InnerException + "\n Ruta SDK: " + configuracion.SdkRutaEjecutables + "\n Error " + ex.StackTrace;
+                terminarProceso();
             }
             finally
             {
@@ -1388,7 +1391,7 @@ namespace Domain.Service
         /// </summary>
         private string generacionFormatos(Documento documento)
         {
-            StringBuilder sValor = new StringBuilder();
+            StringBuilder sValor = new StringBuilder(255);
             string cSerie = configuracion.serie;
             double cFolio = (Convert.ToDouble(documento.folio));
 
@@ -1528,9 +1531,9 @@ namespace Domain.Service
         {
             List<CatalogoConceptosContpaq> catalogConcepotos = new List<CatalogoConceptosContpaq>();
             string numerConceptoConsultar = "4";
-            StringBuilder nIdConceptoDocumento = new StringBuilder();
-            StringBuilder nCodigoConcepto = new StringBuilder();
-            StringBuilder nDescripcionConcepto = new StringBuilder();
+            StringBuilder nIdConceptoDocumento = new StringBuilder(255);
+            StringBuilder nCodigoConcepto = new StringBuilder(255);
+            StringBuilder nDescripcionConcepto = new StringBuilder(255);
             SdkResultado = ComercialSdk.fPosPrimerConceptoDocto();
             // Each read fills its own buffer for the concept currently positioned.
             SdkResultado = ComercialSdk.fLeeDatoConceptoDocto("CIDDOCUMENTODE", nIdConceptoDocumento, 255);
@@ -1669,6 +1672,7 @@ namespace Domain.Service
             catch (Exception ex)
             {
                 respuesta.Mensage = respuesta.Mensage + " " + ex.Message + " - " + ex.InnerException + "\n Ruta SDK: " + configuracion.SdkRutaEjecutables + "\n Error " + ex.StackTrace;
+                terminarProceso();
             }
             finally
             {
@@ -1777,6 +1781,7 @@ namespace Domain.Service
                         // earlier run do not carry over.
                         seccionFactura.exito = false;
                         seccionFactura.mensaje = "";
+                        generarOatimbrar = false;
                         bool yaEstaTimbrada = false;
 
                         // Only unstamped sections try to delete an earlier SDK document; stamped
@@ -1894,6 +1899,7 @@ namespace Domain.Service
                 {
                     foreach (var seccionFactura in controlFactura.secciones)
                     {
+                        generarOatimbrar = false;
                         // On a successful export, generarFormatos itself marks the section stamped
                         // and successful.
                         mensajeRespuesta = generarFormatos(seccionFactura);
@@ -1967,8 +1973,8 @@ namespace Domain.Service
             string cCodigoCliente = seccionFactura.documento.datosFiscales.idDatosFiscales.ToString();
             tDocumento tDatosDocumento = new tDocumento();
             tMovimiento tDatosMovimiento = new tMovimiento();
-            StringBuilder sValor = new StringBuilder();
-            StringBuilder sValorMonto = new StringBuilder();
+            StringBuilder sValor = new StringBuilder(255);
+            StringBuilder sValorMonto = new StringBuilder(255);
             Int32 iIdDocumento = 0;
             Int32 iIdMovimiento = 0;
             string cSerie = configuracion.serie;
@@ -2345,6 +2351,7 @@ namespace Domain.Service
             catch (Exception ex)
             {
                 respuesta.Mensage = respuesta.Mensage + " " + ex.Message + " - " + ex.InnerException + "\n Ruta SDK: " + configuracion.SdkRutaEjecutables + "\n Error " + ex.StackTrace;
+                terminarProceso();
             }
             finally
             {
@@ -2414,6 +2421,7 @@ namespace Domain.Service
             catch (Exception ex)
             {
                 respuesta.Mensage = respuesta.Mensage + " " + ex.Message + " - " + ex.InnerException + "\n Ruta SDK: " + configuracion.SdkRutaEjecutables + "\n Error " + ex.StackTrace;
+                terminarProceso();
             }
             finally
             {
@@ -2534,7 +2542,7 @@ namespace Domain.Service
 
             if (!vieneDeEditar || !direccionEncontrada)
             {
-                tDatosDireccion.cCodCteProv = datosFiscales.rfc;
+                tDatosDireccion.cCodCteProv = datosFiscales.idDatosFiscales.ToString();
                 tDatosDireccion.cTipoCatalogo = (int)TIPO_CATALOGO.CLIENTES_PROVEEDORES;
                 tDatosDireccion.cTipoDireccion = (int)TIPO_DIRECCION.DIRECCION_INICIALIZDA;
                 tDatosDireccion.cPais = datosFiscales.pais.descripcion;
@@ -2707,7 +2715,7 @@ namespace Domain.Service
         {
             string cCodigoProducto = producto.codigoInterno;
             string cNombreProducto = producto.descripcion;
-            StringBuilder cValor = new StringBuilder();
+            StringBuilder cValor = new StringBuilder(255);
             Int32 iIdUnidad = 0;
             SdkResultado = ComercialSdk.fBuscaUnidad(producto.unidad);
             if (SdkResultado != 0)

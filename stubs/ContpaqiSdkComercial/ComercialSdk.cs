@@ -296,15 +296,16 @@ namespace ContpaqiSdkComercial
         }
 
         /// <summary>
-        /// Adds an address to the client last positioned; cCodCteProv is not read.
+        /// Adds an address to the client whose code is cCodCteProv; it positions that client.
         /// </summary>
         public static int fAltaDireccion(ref int idDireccion, ref tDireccion datos)
         {
-            if (cliente.id == 0)
+            var resultado = fBuscaCteProv(datos.cCodCteProv);
+            if (resultado != 0)
             {
-                return SIN_REGISTRO;
+                return resultado == NO_ENCONTRADO ? CLIENTE_INEXISTENTE : resultado;
             }
-            var resultado = direccion.Alta("CIDCATALOGO,CTIPOCATALOGO,CTIPODIRECCION,CPAIS,CCODIGOPOSTAL,CESTADO,CCIUDAD,CCOLONIA,CNOMBRECALLE,CNUMEROEXTERIOR,CNUMEROINTERIOR,CEMAIL",
+            resultado = direccion.Alta("CIDCATALOGO,CTIPOCATALOGO,CTIPODIRECCION,CPAIS,CCODIGOPOSTAL,CESTADO,CCIUDAD,CCOLONIA,CNOMBRECALLE,CNUMEROEXTERIOR,CNUMEROINTERIOR,CEMAIL",
                 cliente.id, datos.cTipoCatalogo, datos.cTipoDireccion, datos.cPais, datos.cCodigoPostal, datos.cEstado, datos.cCiudad,
                 datos.cColonia, datos.cNombreCalle, datos.cNumeroExterior, datos.cNumeroInterior, datos.cEmail);
             idDireccion = direccion.id;
