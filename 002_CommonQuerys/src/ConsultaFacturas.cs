@@ -193,18 +193,18 @@ namespace Common.Querys
 
         public StringBuilder guardarcontrolFacturaElemento(List<ControlFacturaElemento> elementos)
         {
-            var elementosNoExistentes = new List<string>();
+            var valoresElementos = new List<string>();
             var sb = new StringBuilder();
 
             sb.Append(string.Format("insert into {0}(idControlFactura,idElemento,folio,fechaElemento,tipoElemento,codigoFacturacion,esPrincipal,monto) values ", Tablas.CONTROL_FACTURA_ELEMENTO));
 
             foreach (var item in elementos)
             {
-                elementosNoExistentes.Add(string.Format("(@idControlFactura,{0},'{1}','{2:yyyy-MM-dd HH:mm:ss}',{3},'{4}',{5},{6})",
+                valoresElementos.Add(string.Format("(@idControlFactura,{0},'{1}','{2:yyyy-MM-dd HH:mm:ss}',{3},'{4}',{5},{6})",
                 item.idElemento, escaparTexto(item.folio), item.fechaElemento, (int)item.tipoElemento, escaparTexto(item.codigoFacturacion), item.esPrincipal, item.monto));
             }
 
-            sb.Append(string.Join(",", elementosNoExistentes));
+            sb.Append(string.Join(",", valoresElementos));
             sb.Append(";");
             return sb;
         }

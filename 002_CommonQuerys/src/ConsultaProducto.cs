@@ -21,7 +21,6 @@ namespace Common.Querys
         public StringBuilder actualizarProducto(bool vieneDeActualizacionInternet)
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             sqlOutPut.Append(string.Format("update {0} ", Objetos.Tablas.PRODUCTO));
             sqlOutPut.Append("set codigoBarra=@codigoBarra, ");
             sqlOutPut.Append("codigoInterno=@codigoInterno, ");
@@ -83,7 +82,6 @@ namespace Common.Querys
         public StringBuilder actualizarProductoSucursal()
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             sqlOutPut.Append(string.Format("update {0} ", Objetos.Tablas.PRODUCTO_SUCURSAL));
             sqlOutPut.Append("set reorden=@reorden, ");
             sqlOutPut.Append("existencia=@existencia, ");
@@ -102,7 +100,6 @@ namespace Common.Querys
         public StringBuilder obtenerProductoPorId()
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             sqlOutPut.Append("select A.idProducto, A.codigoInterno, A.codigoBarra, A.descripcion, A.descripcion2, A.precioVenta, A.precioCompra, A.cantidadVenta, A.idLinea, A.idSublinea, A.idMarca, A.idProveedor, ");
             sqlOutPut.Append("A.productoReferencia, A.codigoCompuesto, A.diasEntregaProveedor, A.diasSeguridad, A.cicloRevision, A.minimo, A.maximo, B.clasificacion, A.promedioVentaDiario, A.restriccionCompra, A.idUnidadCompra, ");
             sqlOutPut.Append("A.idDisponibilidadProducto, A.codigoFiscal, A.idUnidadMedida, A.porcentajePrecio, A.disponibleEnSucursal, A.esPropio, A.esEstacionario, A.aplicaIva, A.usuarioCreacion, A.fechaCreacion, A.fechaModificacion, A.usuarioModificacion, ");
@@ -124,7 +121,6 @@ namespace Common.Querys
         {
 
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             sqlOutPut.Append(string.Format("insert into {0} (idProducto,idSucursal,reorden,existencia,idUbicacion,clasificacion,estatus,fechaModificacion,promedioVentaDiario,multiplo,capacidadMaxima) values ", Objetos.Tablas.PRODUCTO_SUCURSAL));
             sqlOutPut.Append("(@idProducto,@idSucursal,@reorden,@existencia,@idUbicacion,@clasificacion,@estatus,@fechaModificacion,@promedioVentaDiario,@multiplo,@capacidadMaxima)");
 
@@ -140,7 +136,6 @@ namespace Common.Querys
         {
 
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             sqlOutPut.Append(string.Format("insert into {0} (idProducto,codigoInterno,codigoBarra,descripcion,descripcion2,precioVenta,precioCompra,cantidadVenta,idLinea,idSublinea,idMarca,idProveedor,reorden,existencia,idUbicacion,productoReferencia,codigoCompuesto,diasEntregaProveedor,diasSeguridad,cicloRevision,minimo,maximo,clasificacion,promedioVentaDiario,restriccionCompra,idUnidadCompra,idDisponibilidadProducto,codigoFiscal,idUnidadMedida,porcentajePrecio,disponibleEnSucursal,esPropio,esEstacionario,aplicaIva,estatus,usuarioCreacion,fechaCreacion,fechaModificacion,usuarioModificacion,idUnidad,objImpuesto,impuesto,tipoFactor,tasaCuota,peso) values ", Objetos.Tablas.PRODUCTO));
             sqlOutPut.Append("(@idProducto,@codigoInterno,@codigoBarra,@descripcion,@descripcion2,@precioVenta,@precioCompra,@cantidadVenta,@idLinea,@idSublinea,@idMarca,@idProveedor,@reorden,@existencia,@idUbicacion,@productoReferencia,@codigoCompuesto,@diasEntregaProveedor,@diasSeguridad,@cicloRevision,@minimo,@maximo,@clasificacion,@promedioVentaDiario,@restriccionCompra,@idUnidadCompra,@idDisponibilidadProducto,@codigoFiscal,@idUnidadMedida,@porcentajePrecio,@disponibleEnSucursal,@esPropio,@esEstacionario,@aplicaIva,@estatus,@usuarioCreacion,@fechaCreacion,@fechaModificacion,@usuarioModificacion,@idUnidad,@objImpuesto,@impuesto,@tipoFactor,@tasaCuota,@peso)");
 
@@ -154,7 +149,6 @@ namespace Common.Querys
         public StringBuilder actualizarPrecioProducto()
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             sqlOutPut.Append(string.Format("update {0} ", Objetos.Tablas.PRODUCTO));
             sqlOutPut.Append("set precioVenta=@precioVenta, ");
             sqlOutPut.Append("precioCompra=@precioCompra, ");
@@ -172,7 +166,6 @@ namespace Common.Querys
         public StringBuilder actualizarPrecioCompraProducto()
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             sqlOutPut.Append(string.Format("update {0} ", Objetos.Tablas.PRODUCTO));
             sqlOutPut.Append("set precioCompra=@precioCompra, ");
             sqlOutPut.Append("fechaModificacion=@fechaModificacion, ");
@@ -191,7 +184,6 @@ namespace Common.Querys
         public StringBuilder buscarCodigoInternoBarra(bool validarCodigoInterno)
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             if (validarCodigoInterno)
             {
                 sqlOutPut.Append(string.Format("select idProducto from {0} where trim(codigoInterno)=@codigoInterno and estatus=1", Objetos.Tablas.PRODUCTO));
@@ -212,7 +204,6 @@ namespace Common.Querys
         public StringBuilder obtenerCatalogoProducto(bool esCuttingTools = false)
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             if (esCuttingTools)
             {
                 sqlOutPut.Append("select\tCIDPRODUCTO as idProducto,CCODIGOPRODUCTO as codigoInterno, CNOMBREPRODUCTO as descripcion, CDESCRIPCIONPRODUCTO as descripcion2, 1 as precioVenta, ");
@@ -281,7 +272,6 @@ namespace Common.Querys
         public StringBuilder inventarioNegativo()
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             sqlOutPut.Append("select \tA.codigoInterno,A.descripcion,B.existencia,concat('[',C.claveUbicacion,']-',C.descripcion) as zona ");
             sqlOutPut.Append("from \t(select distinct A.idProducto,A.codigoInterno,A.descripcion,A.descripcion2,A.precioVenta,A.precioCompra,B.productoReferencia,A.fechaModificacion ");
             sqlOutPut.Append(string.Format("from \t{0} A ", Objetos.Tablas.PRODUCTO));
@@ -303,7 +293,6 @@ namespace Common.Querys
         public StringBuilder guardarComentarioProducto()
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             sqlOutPut.Append(string.Format("insert into {0} (idComentarioProducto,idProducto,comentario,fechaCreacion,usuarioCreacion) values ", Objetos.Tablas.COMENTARIO_PRODUCTO));
             sqlOutPut.Append("(@idComentarioProducto,@idProducto,@comentario,@fechaCreacion,@usuarioCreacion)");
             return sqlOutPut;
@@ -312,7 +301,6 @@ namespace Common.Querys
         public StringBuilder eliminarComentarioProducto()
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             sqlOutPut.Append(string.Format("delete from {0} where idComentarioProducto=@idComentarioProducto ", Objetos.Tablas.COMENTARIO_PRODUCTO));
             return sqlOutPut;
         }
@@ -324,7 +312,6 @@ namespace Common.Querys
         public StringBuilder actualizarPesoProducto()
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             sqlOutPut.Append(string.Format("update {0} ", Objetos.Tablas.PRODUCTO));
             sqlOutPut.Append("set peso=@peso ");
             sqlOutPut.Append("where idProducto=@idProducto");
@@ -335,7 +322,6 @@ namespace Common.Querys
         public StringBuilder entregasPendientes2(long idProducto = 0)
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
 
             if (idProducto > 0)
             {
@@ -375,7 +361,6 @@ namespace Common.Querys
         public StringBuilder entregasPendientes3(long idProducto = 0)
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
 
             if (idProducto > 0)
             {
@@ -423,7 +408,6 @@ namespace Common.Querys
         public StringBuilder entregasPendientes(long idProducto = 0)
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
 
             sqlOutPut.Append(string.Format("call accionesEntregasPendientes(0,{0},@idSucursal); ", idProducto));
 
@@ -433,7 +417,6 @@ namespace Common.Querys
         public StringBuilder entregasPendientesFrentes(long idProducto = 0)
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
 
             sqlOutPut.Append(string.Format("call accionesEntregasPendientes(1,{0},@idSucursal); ", idProducto));
 
@@ -447,7 +430,6 @@ namespace Common.Querys
         public StringBuilder existenciaProductoVenta()
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             sqlOutPut.Append("select idProducto,existencia ");
             sqlOutPut.Append(string.Format("from {0} ", Objetos.Tablas.PRODUCTO_SUCURSAL));
             sqlOutPut.Append("where idProducto=@idProducto ");
@@ -463,7 +445,6 @@ namespace Common.Querys
         public StringBuilder productoVentaFacturaSql()
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             sqlOutPut.Append("select\tCIDPRODUCTO as idProducto, CCODIGOPRODUCTO as codigoInterno, CCODIGOPRODUCTO as codigoBarra, CNOMBREPRODUCTO as descripcion, ");
             sqlOutPut.Append("1 as precioVenta, 1 as existencia, CIDPRODUCTO as productoReferencia, 1 as cantidadVenta, 1 as precioCompra, 0 as peso ");
             sqlOutPut.Append(string.Format("from {0} ", Objetos.Tablas.COMERCIAL_PRODUCTOS));

@@ -19,7 +19,6 @@ namespace Common.Querys
         public StringBuilder listaProveedor(bool exportar = false)
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             sqlOutPut.Append("select A.idProveedor, ");
             sqlOutPut.Append("case B.tipoPersona ");
             sqlOutPut.Append("when 'F' then ");
@@ -49,7 +48,6 @@ namespace Common.Querys
         public StringBuilder actualizarProveedor()
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             sqlOutPut.Append(string.Format("update {0} ", Objetos.Tablas.PROVEEDOR));
             sqlOutPut.Append("set telefono = @telefono, ");
             sqlOutPut.Append("telefono2 = @telefono2, ");
@@ -76,7 +74,6 @@ namespace Common.Querys
         public StringBuilder productosProveedor()
         {
             StringBuilder sqlOutPut = new StringBuilder();
-            sqlOutPut = new StringBuilder();
             sqlOutPut.Append("select\tA.idProducto, B.codigoInterno, B.descripcion, A.idProveedor, ");
             sqlOutPut.Append("case D.tipoPersona when 'F' then concat(D.nombre,' ',D.apellidoPaterno,' ',D.apellidoMaterno) else D.nombre end as proveedor, E.existencia ");
             sqlOutPut.Append("from \t( ");
