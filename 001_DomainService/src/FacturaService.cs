@@ -179,7 +179,7 @@ namespace Domain.Service
             {
                 configuracion = cFDIComprobanteModelo.obtenerConfiguracionContpaqi(sistema, Environment.MachineName, idSucursal);
             }
-            catch (Exception ex)
+            catch
             {
                 configuracion = null;
             }
@@ -232,10 +232,9 @@ namespace Domain.Service
         public string buscarProducto(string codigo)
         {
 
-            string cBusqueda = codigo;
             StringBuilder sValor = new StringBuilder(255);
 
-            SdkResultado = ComercialSdk.fBuscaProducto(cBusqueda);
+            SdkResultado = ComercialSdk.fBuscaProducto(codigo);
             if (SdkResultado != 0) return "";
             ComercialSdk.fLeeDatoProducto("CNOMBREPRODUCTO", sValor, 255);
             return sValor.ToString();
@@ -466,7 +465,7 @@ namespace Domain.Service
                 {
                     // The return code of fCierraEmpresa is not examined; only an exception adds an
                     // error text.
-                    int result = ComercialSdk.fCierraEmpresa();
+                    ComercialSdk.fCierraEmpresa();
                     empresaAbierta = false;
                 }
                 catch
@@ -1065,7 +1064,6 @@ namespace Domain.Service
             Int32 iIdMovimiento = 0;
             string cSerie = configuracion.serie;
             double cFolio = (Convert.ToDouble(documento.folio));
-            string cCodProvCliente = cCodigoCliente;
             // Every movement goes to warehouse code "1".
             string cCodAlmacen = "1";
 
@@ -1110,7 +1108,7 @@ namespace Domain.Service
                 tDatosDocumento.aFolio = cFolio;
                 // The document date is always today's date.
                 tDatosDocumento.aFecha = DateTime.Today.ToString("MM/dd/yyyy");
-                tDatosDocumento.aCodigoCteProv = cCodProvCliente;
+                tDatosDocumento.aCodigoCteProv = cCodigoCliente;
                 tDatosDocumento.aSistemaOrigen = configuracion.sistemaOrigen;
                 // Every document uses currency 1 with exchange rate 1.
                 tDatosDocumento.aNumMoneda = 1;
@@ -1580,8 +1578,7 @@ namespace Domain.Service
         /// </summary>
         public bool abrirSdkEmpresa(ConfiguracionContpaqi configuracion)
         {
-            string resultado = "";
-            resultado = abrirSDK(configuracion);
+            string resultado = abrirSDK(configuracion);
             if (resultado.Trim().Length > 0)
             {
                 return false;
@@ -1600,9 +1597,7 @@ namespace Domain.Service
         /// </summary>
         public bool cerrarSdkEmpresa()
         {
-            string resultado = "";
-
-            resultado = cerrarEmpresa();
+            string resultado = cerrarEmpresa();
             if (resultado.Trim().Length > 0)
             {
                 return false;
@@ -1750,7 +1745,7 @@ namespace Domain.Service
                     respuesta.Mensage = mensajeRespuesta + " 0001-A";
                     return respuesta;
                 }
-                var generarOatimbrar = false;
+                var seccionConError = false;
 
 
                 if (controlFactura.proceso == ProcesoControlFactura.GENERAR_OTIMBRAR)
@@ -1781,7 +1776,7 @@ namespace Domain.Service
                         // earlier run do not carry over.
                         seccionFactura.exito = false;
                         seccionFactura.mensaje = "";
-                        generarOatimbrar = false;
+                        seccionConError = false;
                         bool yaEstaTimbrada = false;
 
                         // Only unstamped sections try to delete an earlier SDK document; stamped
@@ -1804,7 +1799,7 @@ namespace Domain.Service
                                 {
                                     respuesta.Mensage = mensajeRespuesta;
                                     seccionFactura.mensaje = respuesta.Mensage;
-                                    generarOatimbrar = true;
+                                    seccionConError = true;
                                     if (!controlFactura.omitirMensajes)
                                     {
                                         return respuesta;
@@ -1838,7 +1833,7 @@ namespace Domain.Service
                                     {
                                         respuesta.Mensage = mensajeRespuesta + " 0013-GEN";
                                         seccionFactura.mensaje = respuesta.Mensage;
-                                        generarOatimbrar = true;
+                                        seccionConError = true;
                                         if (!controlFactura.omitirMensajes)
                                         {
                                             return respuesta;
@@ -1858,7 +1853,7 @@ namespace Domain.Service
                             {
                                 respuesta.Mensage = mensajeRespuesta;
                                 seccionFactura.mensaje = respuesta.Mensage;
-                                generarOatimbrar = true;
+                                seccionConError = true;
                                 if (!controlFactura.omitirMensajes)
                                 {
                                     return respuesta;
@@ -1874,7 +1869,7 @@ namespace Domain.Service
                         {
                             respuesta.Mensage = mensajeRespuesta + " 0013-A";
                             seccionFactura.mensaje = respuesta.Mensage;
-                            generarOatimbrar = true;
+                            seccionConError = true;
                             if (!controlFactura.omitirMensajes)
                             {
                                 return respuesta;
@@ -1883,9 +1878,9 @@ namespace Domain.Service
 
 
 
-                        // A section is marked successful only if generarOatimbrar is still false
+                        // A section is marked successful only if seccionConError is still false
                         // after its steps.
-                        if (!generarOatimbrar)
+                        if (!seccionConError)
                         {
                             seccionFactura.exito = true;
                             seccionFactura.mensaje = "Generación correcta";
@@ -1899,7 +1894,7 @@ namespace Domain.Service
                 {
                     foreach (var seccionFactura in controlFactura.secciones)
                     {
-                        generarOatimbrar = false;
+                        seccionConError = false;
                         // On a successful export, generarFormatos itself marks the section stamped
                         // and successful.
                         mensajeRespuesta = generarFormatos(seccionFactura);
@@ -1907,14 +1902,14 @@ namespace Domain.Service
                         {
                             respuesta.Mensage = mensajeRespuesta + " 0013-GEN";
                             seccionFactura.mensaje = respuesta.Mensage;
-                            generarOatimbrar = true;
+                            seccionConError = true;
                             if (!controlFactura.omitirMensajes)
                             {
                                 return respuesta;
                             }
                         }
 
-                        if (!generarOatimbrar)
+                        if (!seccionConError)
                         {
                             seccionFactura.exito = true;
                             seccionFactura.mensaje = "Generación correcta";
@@ -1979,7 +1974,6 @@ namespace Domain.Service
             Int32 iIdMovimiento = 0;
             string cSerie = configuracion.serie;
             double cFolio = (Convert.ToDouble(seccionFactura.documento.folio));
-            string cCodProvCliente = cCodigoCliente;
             string cCodAlmacen = "1";
 
             cambiarTextoEstatus("Buscando documento", Color.MediumSeaGreen);
@@ -2013,7 +2007,7 @@ namespace Domain.Service
                 tDatosDocumento.aSerie = cSerie;
                 tDatosDocumento.aFolio = cFolio;
                 tDatosDocumento.aFecha = DateTime.Today.ToString("MM/dd/yyyy");
-                tDatosDocumento.aCodigoCteProv = cCodProvCliente;
+                tDatosDocumento.aCodigoCteProv = cCodigoCliente;
                 tDatosDocumento.aSistemaOrigen = configuracion.sistemaOrigen;
                 tDatosDocumento.aNumMoneda = 1;
                 tDatosDocumento.aTipoCambio = 1;
@@ -2170,36 +2164,36 @@ namespace Domain.Service
             // The base name is the section serie followed directly by the folio: serie "A" and
             // folio "120" give "A120". The source files sit in the XML_SDK folder under the
             // company path, and the copies go to a fixed shared folder.
-            var rutacopiapdf = @"\\servidor.example\premium\cfdiPV\" +  seccionFactura.serie + seccionFactura.folio;
-            var rutapdfcontpaq = $@"{configuracion.SdkRutaEmpresa}\XML_SDK\" +  seccionFactura.serie + seccionFactura.folio;
+            var rutaCopia = @"\\servidor.example\premium\cfdiPV\" +  seccionFactura.serie + seccionFactura.folio;
+            var rutaContpaq = $@"{configuracion.SdkRutaEmpresa}\XML_SDK\" +  seccionFactura.serie + seccionFactura.folio;
 
             // An existing copy is deleted first, because File.Copy without the overwrite flag
             // throws when the target exists. A missing source file leaves the Base64 string empty.
-            if (System.IO.File.Exists(rutapdfcontpaq + ".pdf"))
+            if (System.IO.File.Exists(rutaContpaq + ".pdf"))
             {
-                if (System.IO.File.Exists(rutacopiapdf + ".pdf"))
+                if (System.IO.File.Exists(rutaCopia + ".pdf"))
                 {
-                    System.IO.File.Delete(rutacopiapdf + ".pdf");
+                    System.IO.File.Delete(rutaCopia + ".pdf");
                 }
-                System.IO.File.Copy(rutapdfcontpaq + ".pdf", rutacopiapdf + ".pdf");
-                if (System.IO.File.Exists(rutacopiapdf + ".pdf"))
+                System.IO.File.Copy(rutaContpaq + ".pdf", rutaCopia + ".pdf");
+                if (System.IO.File.Exists(rutaCopia + ".pdf"))
                 {
-                    byte[] bytes = System.IO.File.ReadAllBytes(rutacopiapdf + ".pdf");
+                    byte[] bytes = System.IO.File.ReadAllBytes(rutaCopia + ".pdf");
                     pdf = Convert.ToBase64String(bytes);
                 }
             }
 
 
-            if (System.IO.File.Exists(rutapdfcontpaq + ".xml"))
+            if (System.IO.File.Exists(rutaContpaq + ".xml"))
             {
-                if (System.IO.File.Exists(rutacopiapdf + ".xml"))
+                if (System.IO.File.Exists(rutaCopia + ".xml"))
                 {
-                    System.IO.File.Delete(rutacopiapdf + ".xml");
+                    System.IO.File.Delete(rutaCopia + ".xml");
                 }
-                System.IO.File.Copy(rutapdfcontpaq + ".xml", rutacopiapdf + ".xml");
-                if (System.IO.File.Exists(rutacopiapdf + ".xml"))
+                System.IO.File.Copy(rutaContpaq + ".xml", rutaCopia + ".xml");
+                if (System.IO.File.Exists(rutaCopia + ".xml"))
                 {
-                    byte[] bytes = System.IO.File.ReadAllBytes(rutacopiapdf + ".xml");
+                    byte[] bytes = System.IO.File.ReadAllBytes(rutaCopia + ".xml");
                     xml = Convert.ToBase64String(bytes);
                 }
             }
@@ -2242,34 +2236,34 @@ namespace Domain.Service
             var pdf = "";
             var xml = "";
 
-            var rutacopiapdf = @"\\servidor.example\premium\cfdiPV\" + seccionFactura.serie + seccionFactura.folio;
-            var rutapdfcontpaq = $@"{configuracion.SdkRutaEmpresa}\XML_SDK\" + seccionFactura.serie + seccionFactura.folio;
+            var rutaCopia = @"\\servidor.example\premium\cfdiPV\" + seccionFactura.serie + seccionFactura.folio;
+            var rutaContpaq = $@"{configuracion.SdkRutaEmpresa}\XML_SDK\" + seccionFactura.serie + seccionFactura.folio;
 
-            if (System.IO.File.Exists(rutapdfcontpaq + ".pdf"))
+            if (System.IO.File.Exists(rutaContpaq + ".pdf"))
             {
-                if (System.IO.File.Exists(rutacopiapdf + ".pdf"))
+                if (System.IO.File.Exists(rutaCopia + ".pdf"))
                 {
-                    System.IO.File.Delete(rutacopiapdf + ".pdf");
+                    System.IO.File.Delete(rutaCopia + ".pdf");
                 }
-                System.IO.File.Copy(rutapdfcontpaq + ".pdf", rutacopiapdf + ".pdf");
-                if (System.IO.File.Exists(rutacopiapdf + ".pdf"))
+                System.IO.File.Copy(rutaContpaq + ".pdf", rutaCopia + ".pdf");
+                if (System.IO.File.Exists(rutaCopia + ".pdf"))
                 {
-                    byte[] bytes = System.IO.File.ReadAllBytes(rutacopiapdf + ".pdf");
+                    byte[] bytes = System.IO.File.ReadAllBytes(rutaCopia + ".pdf");
                     pdf = Convert.ToBase64String(bytes);
                 }
             }
 
 
-            if (System.IO.File.Exists(rutapdfcontpaq + ".xml"))
+            if (System.IO.File.Exists(rutaContpaq + ".xml"))
             {
-                if (System.IO.File.Exists(rutacopiapdf + ".xml"))
+                if (System.IO.File.Exists(rutaCopia + ".xml"))
                 {
-                    System.IO.File.Delete(rutacopiapdf + ".xml");
+                    System.IO.File.Delete(rutaCopia + ".xml");
                 }
-                System.IO.File.Copy(rutapdfcontpaq + ".xml", rutacopiapdf + ".xml");
-                if (System.IO.File.Exists(rutacopiapdf + ".xml"))
+                System.IO.File.Copy(rutaContpaq + ".xml", rutaCopia + ".xml");
+                if (System.IO.File.Exists(rutaCopia + ".xml"))
                 {
-                    byte[] bytes = System.IO.File.ReadAllBytes(rutacopiapdf + ".xml");
+                    byte[] bytes = System.IO.File.ReadAllBytes(rutaCopia + ".xml");
                     xml = Convert.ToBase64String(bytes);
                 }
             }
